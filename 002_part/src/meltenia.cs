@@ -1,0 +1,108 @@
+internal partial class Module1 {
+    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
+
+    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
+
+    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void NLoggerDestruct(Brarozo.Tools.Interop.NLogger* p0);
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int GetPivotalCustomerRefFromDB(sbyte* p0, int p1);
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int GetCustomerRef_Salesforce(sbyte* p0, int p1);
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern int IsUsingSalesforceCustomerRef();
+
+    [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetModuleFileNameA", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint GetModuleFileNameA(HINSTANCE__* p0, sbyte* p1, uint p2);
+
+    [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(uint p0);
+
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool SCON_IsOverDue(sbyte* p_input_date_str, int p_days) {
+        bool isOverDue = false;
+        string inputDateText = new string(p_input_date_str);
+        System.DateTime inputDate = default(System.DateTime);
+        if (System.DateTime.TryParse(inputDateText, out inputDate)) {
+            System.DateTime limitDate = System.DateTime.Now.Date.AddDays((double)(-p_days));
+            if (System.DateTime.Compare(inputDate, limitDate) < 0) {
+                isOverDue = true;
+            }
+        }
+
+        return isOverDue;
+    }
+
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static bool IsTelemetryEnabled() {
+        if (!bv) {
+            bv = true;
+            try {
+                string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string telemetryPath = System.IO.Path.Combine(directory, "Brarozo.Telemetry.dll");
+                System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
+                System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
+                bw = (bool)trackType.GetProperty("IsEnabled", System.Reflection.BindingFlags.Static |
+                         System.Reflection.BindingFlags.Public).GetValue((object)null, (object[])null);
+                if (!ez()) {
+                    bw = false;
+                }
+            } catch (System.Exception) {
+                bw = false;
+            }
+        }
+
+        return bw;
+    }
+
+    internal static void SCON_Telemetry_Start() {
+        try {
+            if (IsTelemetryEnabled()) {
+                string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string telemetryPath = System.IO.Path.Combine(directory, "Brarozo.Telemetry.dll");
+                System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
+                object startArgument = fb(telemetryAssembly);
+                object[] arguments = new object[] { startArgument };
+                System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
+                System.Type[] parameterTypes = new System.Type[] { arguments[0].GetType() };
+                System.Reflection.MethodInfo startMethod = trackType.GetMethod("Start", parameterTypes);
+                startMethod.Invoke((object)null, arguments);
+            }
+        } catch (System.Exception) {
+            bw = false;
+        }
+    }
+
+    internal static void SCON_Telemetry_Stop() {
+        try {
+            if (IsTelemetryEnabled()) {
+                string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string telemetryPath = System.IO.Path.Combine(directory, "Brarozo.Telemetry.dll");
+                System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
+                System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
+                trackType.GetMethod("Stop", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)
+                 .Invoke((object)null, (object[])null);
+            }
+        } catch (System.Exception) {
+            bw = false;
+        }
+    }
+}
