@@ -1,15 +1,15 @@
 internal partial class Module1 {
-    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerConstruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
 
-    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerWrite", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
 
-    [System.Runtime.InteropServices.DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
+    [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerDestruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void NLoggerDestruct(Brarozo.Tools.Interop.NLogger* p0);

@@ -60,7 +60,11 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
         public FormState formState
         {
             get { return _formState; }
-            set { _formState = value; }
+            set
+            {
+                _formState = value;
+                brarozoObj.CHState = _formState;
+            }
         }
 
         //CompanyHouseFormXml

@@ -115,8 +115,9 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                 Forms newType = formType;
                 selectedMR = ShowMRFormSelection(ref newType);
 
+                if (newType != formType)
+                    formDesc = newType.ToString().Replace("CHF", "");
                 formType = newType;
-                formDesc = newType.ToString().Replace("CHF", "");
             }
             return selectedMR;
         }
