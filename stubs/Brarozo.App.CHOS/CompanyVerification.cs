@@ -103,7 +103,12 @@ namespace Brarozo.App.CHOS.Verification
 
         private static XElement Lookup(string companyNumber, string companyName, out string reason)
         {
-            return Lookup(companyNumber, companyName, out reason, out bool notFound);
+            XElement company = Lookup(companyNumber, companyName, out reason, out bool notFound);
+            if (notFound)
+            {
+                reason = "Company number '" + companyNumber + "' is not on the Companies House register (" + reason + ").";
+            }
+            return company;
         }
 
         private static XElement Lookup(string companyNumber, string companyName, out string reason, out bool notFound)
