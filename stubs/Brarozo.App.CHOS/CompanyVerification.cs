@@ -106,7 +106,7 @@ namespace Brarozo.App.CHOS.Verification
             XElement company = Lookup(companyNumber, companyName, out reason, out bool notFound);
             if (notFound)
             {
-                reason = "Company number '" + companyNumber + "' is not on the Companies House register (" + reason + ").";
+                reason = "Company number '" + companyNumber + "' is not on the Companies House register.";
             }
             return company;
         }

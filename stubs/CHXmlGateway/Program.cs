@@ -21,7 +21,7 @@
 //                         company flagged underExamination    -> PARKED + examiner comment (tried again at each query)
 //                         name on the form not the register's -> REJECT 1001
 //                         new name (incorporation, ProposedCompanyName) already registered -> REJECT 1002
-//                         LL form for a company / other form for an LLP -> REJECT 1003
+//                         form named LL... or ...LLP for a company, other Forms-style name for an LLP -> REJECT 1003
 //                         incorporation name without the suffix its type needs -> REJECT 1004
 //                         company removed from the register   -> REJECT 1005
 //                         otherwise ACCEPT; incorporations add the company to the register (new number, authentication code,
