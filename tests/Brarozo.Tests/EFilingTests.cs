@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Brarozo.BusinessObjects.CoSec.CHFiling;
@@ -19,54 +15,6 @@ namespace Brarozo.Tests
     /// </summary>
     public class EFilingTests
     {
-        /// <summary>The gateway stand-in on a free loopback port, with a copy of the example state; CH_GATEWAY_URL points at it.</summary>
-        private sealed class Gateway : IDisposable
-        {
-            private readonly Process _process;
-
-            public Gateway(string folder, params XElement[] submissions)
-            {
-                StatePath = PracticeFixture.Resource("gateway-state.xml", folder);
-                XDocument state = XDocument.Load(StatePath);
-                state.Root.Element("Submissions").Add(submissions);
-                state.Save(StatePath);
-                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                int port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
-                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CHXmlGateway.exe");
-                _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --state \"" + StatePath + "\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                });
-                ManualResetEvent listening = new ManualResetEvent(false);
-                _process.OutputDataReceived += (s, e) =>
-                {
-                    if (e.Data != null && e.Data.Contains("listening"))
-                    {
-                        listening.Set();
-                    }
-                };
-                _process.BeginOutputReadLine();
-                Assert.True(listening.WaitOne(20000), "the gateway stand-in did not start");
-                Environment.SetEnvironmentVariable("CH_GATEWAY_URL", "http://127.0.0.1:" + port + "/v1-0/xmlgw/Gateway");
-            }
-
-            public string StatePath { get; }
-
-            public IEnumerable<XElement> Submissions
-            {
-                get { return XDocument.Load(StatePath).Root.Element("Submissions").Elements("Submission"); }
-            }
-
-            public void Dispose()
-            {
-                _process.Kill();
-                _process.WaitForExit();
-            }
-        }
-
         /// <summary>Answers the dialogs that open, in turn, and records their titles.</summary>
         private sealed class Dialogs : IDisposable
         {
@@ -152,7 +100,7 @@ namespace Brarozo.Tests
         public void CS01IsEFiledToTheGateway()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(typeof(FormFilingDelegate).Assembly.Location), "libisolpaeh.so")),
                     "libisolpaeh.so is not beside the filing library: turn xunit shadow copying off");
@@ -176,7 +124,7 @@ namespace Brarozo.Tests
         public void SubmissionNumberAndPackageReferenceAreWrittenIntoTheTestMessage()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 Change(practice, root => root.Element("Practice").SetAttributeValue("nextSubmissionNumber", 0x1A2B));
                 FormFilingDelegate filing = practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn);
@@ -198,7 +146,7 @@ namespace Brarozo.Tests
         public void ChosValidationRefusesWhatTheRegisterDoesNotHold(string attribute, string value)
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 Change(practice, root => (attribute == "full" ? Client(root, "ACME01").Element("Name") : Client(root, "ACME01")).SetAttributeValue(attribute, value));
                 Assert.False(practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn).ProcessForm());
@@ -211,7 +159,7 @@ namespace Brarozo.Tests
         public void ValidationFailuresStopTheSubmission()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 Change(practice, root => Client(root, "ACME01").Attribute("authCode").Remove());
                 Assert.False(practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn).ProcessForm());
@@ -227,7 +175,7 @@ namespace Brarozo.Tests
         public void GatewayRefusalsAreNotMarkedEFiled(string client, string presenterAuthentication, string error)
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 Change(practice, root => root.Element("Practice").SetAttributeValue("presenterAuthentication", presenterAuthentication));
                 Assert.False(practice.Filing(client, 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn).ProcessForm());
@@ -243,7 +191,7 @@ namespace Brarozo.Tests
         public void AnEventFiledBeforeIsNotFiledAgain(AuditEventStatus status, DialogResult[] answers)
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder, Received("000001", "AD01_ECCT", "01234567", "ACME WIDGETS LIMITED")))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder, Received("000001", "AD01_ECCT", "01234567", "ACME WIDGETS LIMITED")))
             {
                 Recorded(practice, 1);
                 FormFilingDelegate filing = practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn, false);
@@ -263,7 +211,7 @@ namespace Brarozo.Tests
         public void PollingStoresTheStatusesAndAcknowledgesThem()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder, Received("000001", "AD01_ECCT", "01234567", "ACME WIDGETS LIMITED"),
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder, Received("000001", "AD01_ECCT", "01234567", "ACME WIDGETS LIMITED"),
                 Received("000002", "AD01_ECCT", "07654321", "NORTHERN HOLDINGS LIMITED")))
             {
                 Recorded(practice, 1, 2);
@@ -284,7 +232,7 @@ namespace Brarozo.Tests
         public void PollingStoresRejectionsIncorporationsAndInternalFailures()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (new Gateway(practice.Folder, Received("000001", "CS01_01_2024", "01234567", "ACME GADGETS LIMITED"),
+            using (new GatewayStandIn(practice.Folder, Received("000001", "CS01_01_2024", "01234567", "ACME GADGETS LIMITED"),
                 Received("000002", "IN01_01_2024", "", "NEWCO VENTURES LIMITED", new XElement("CompanyIncorporation", new XElement("CompanyType", "BYSHR"))),
                 Received("000003", "UNKNOWNFORM", "01234567", "ACME WIDGETS LIMITED")))
             {
@@ -314,7 +262,7 @@ namespace Brarozo.Tests
         public void PollingAnUnknownSubmissionNumberSaysSo()
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (new Gateway(practice.Folder))
+            using (new GatewayStandIn(practice.Folder))
             using (Dialogs dialogs = new Dialogs(DialogResult.OK))
             {
                 FormStatusPolling polling = Polling(practice, 0x99);
@@ -330,7 +278,7 @@ namespace Brarozo.Tests
         public void GatewayTestChecksThePresenter(string authentication, bool succeeded, string title)
         {
             using (PracticeFixture practice = new PracticeFixture())
-            using (Gateway gateway = new Gateway(practice.Folder))
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             using (Dialogs dialogs = new Dialogs(DialogResult.OK))
             {
                 FormStatusPolling polling = Polling(practice, 0, authentication);

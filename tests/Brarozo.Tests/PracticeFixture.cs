@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Brarozo.BusinessObjects.CoSec.CHFiling;
@@ -101,6 +105,54 @@ namespace Brarozo.Tests
             catch (IOException)
             {
             }
+        }
+    }
+
+    /// <summary>The gateway stand-in on a free loopback port, with a copy of the example state; CH_GATEWAY_URL points at it.</summary>
+    internal sealed class GatewayStandIn : IDisposable
+    {
+        private readonly Process _process;
+
+        public GatewayStandIn(string folder, params XElement[] submissions)
+        {
+            StatePath = PracticeFixture.Resource("gateway-state.xml", folder);
+            XDocument state = XDocument.Load(StatePath);
+            state.Root.Element("Submissions").Add(submissions);
+            state.Save(StatePath);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CHXmlGateway.exe");
+            _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --state \"" + StatePath + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            System.Threading.ManualResetEvent listening = new System.Threading.ManualResetEvent(false);
+            _process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data != null && e.Data.Contains("listening"))
+                {
+                    listening.Set();
+                }
+            };
+            _process.BeginOutputReadLine();
+            Assert.True(listening.WaitOne(20000), "the gateway stand-in did not start");
+            Environment.SetEnvironmentVariable("CH_GATEWAY_URL", "http://127.0.0.1:" + port + "/v1-0/xmlgw/Gateway");
+        }
+
+        public string StatePath { get; }
+
+        public IEnumerable<XElement> Submissions
+        {
+            get { return XDocument.Load(StatePath).Root.Element("Submissions").Elements("Submission"); }
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
         }
     }
 }

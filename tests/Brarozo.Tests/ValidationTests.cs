@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Brarozo.BusinessObjects.CoSec.CHFiling.DataAccessWrappers;
@@ -36,23 +32,6 @@ namespace Brarozo.Tests
             return brarozo;
         }
 
-        private static Process StartGateway(PracticeFixture practice)
-        {
-            string state = PracticeFixture.Resource("gateway-state.xml", practice.Folder);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CHXmlGateway.exe");
-            Process gateway = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --state \"" + state + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            ManualResetEvent listening = new ManualResetEvent(false);
-            gateway.OutputDataReceived += (s, e) => listening.Set();
-            gateway.BeginOutputReadLine();
-            Assert.True(listening.WaitOne(20000), "the gateway stand-in did not start");
-            Environment.SetEnvironmentVariable("CH_GATEWAY_URL", "http://127.0.0.1:" + port + "/v1-0/xmlgw/Gateway");
-            return gateway;
-        }
-
         // Files the event's form in batch after changing the client and the form's recorded details; returns what the gateway holds.
         private static XElement[] FileInBatch(PracticeFixture practice, int eventId, string desc, Action<XElement, XElement> change)
         {
@@ -60,17 +39,11 @@ namespace Brarozo.Tests
             XElement client = data.Root.Elements("Client").First();
             change(client, client.Elements("Event").Single(e => (int)e.Attribute("id") == eventId).Element("Form").Elements().First());
             data.Save(practice.DataFile);
-            Process gateway = StartGateway(practice);
-            try
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
             {
                 practice.Filing("ACME01", eventId, desc, 0, FormState.FLRecordForFiling, Format.CHFormSubmsn).ProcessForm();
+                return gateway.Submissions.ToArray();
             }
-            finally
-            {
-                gateway.Kill();
-                gateway.WaitForExit();
-            }
-            return XDocument.Load(Path.Combine(practice.Folder, "gateway-state.xml")).Root.Element("Submissions").Elements().ToArray();
         }
 
         [Fact]
