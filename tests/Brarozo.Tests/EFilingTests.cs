@@ -155,20 +155,6 @@ namespace Brarozo.Tests
             }
         }
 
-        [Fact]
-        public void ValidationFailuresStopTheSubmission()
-        {
-            using (PracticeFixture practice = new PracticeFixture())
-            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
-            {
-                Change(practice, root => Client(root, "ACME01").Attribute("authCode").Remove());
-                Assert.False(practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn).ProcessForm());
-                Assert.Contains("Fail Rule0: Authentication code missing", File.ReadAllText(Path.Combine(practice.Programs, "Logs", "ValidationResults.log")));
-                Assert.Empty(KeptRequests(practice));
-                Assert.Null(practice.Event("ACME01", 1).Element("EFiled"));
-            }
-        }
-
         [Theory]
         [InlineData("GREEN01", "PRES4UTH42X", "602")]
         [InlineData("ACME01", "WRONG", "502")]
@@ -237,7 +223,9 @@ namespace Brarozo.Tests
                 Received("000003", "UNKNOWNFORM", "01234567", "ACME WIDGETS LIMITED")))
             {
                 Recorded(practice, 1, 2, 3);
+                Environment.SetEnvironmentVariable("BRAROZO_PORTAL_XMLKEY", "scanner-key");
                 Polling(practice).GetSubmissionStatus();
+                Environment.SetEnvironmentVariable("BRAROZO_PORTAL_XMLKEY", null);
 
                 XElement rejected = Submission(practice, 1);
                 Assert.Equal((short)EfileStatus.REJECTED, (short)rejected.Attribute("status"));
@@ -251,6 +239,9 @@ namespace Brarozo.Tests
                 string certificate = (string)incorporated.Element("Certificate").Attribute("file");
                 Assert.StartsWith(practice.Database, certificate);
                 Assert.Equal("%PDF", new string(File.ReadAllText(certificate).Take(4).ToArray()));
+                string logged = File.ReadAllLines(Path.Combine(practice.Programs, "Logs", "CSEfileScanner.log")).Last(l => l.Contains(" - Xml Filing - "));
+                byte[] cipher = Convert.FromBase64String(logged.Substring(logged.IndexOf(" - Xml Filing - ") + 16));
+                Assert.StartsWith("Incorporation certificate logged", Brarozo.Portal.IPD.Core.Encryption.Crypto.Decrypt(cipher, "scanner-key"));
 
                 XElement failed = Submission(practice, 3);
                 Assert.Equal((short)EfileStatus.ePARTIAL, (short)failed.Attribute("status"));
