@@ -4,7 +4,6 @@
 // Printing writes a text rendering of the print area (tab-separated rows) to the printer stand-in, a folder:
 // BRAROZO_PRINTER_SPOOL, else "Printed" beside the workbook. Excel shows no window here except the print preview.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -75,9 +74,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal List<Workbook> Opened { get; } = new List<Workbook>();
 
-        /// <summary>The number of open workbooks.</summary>
-        public int Count => Opened.Count;
-
         /// <summary>Opens a workbook file.</summary>
         public Workbook Open(string Filename)
         {
@@ -126,9 +122,6 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The worksheets.</summary>
         public Sheets Worksheets { get; }
 
-        /// <summary>The sheet activated last.</summary>
-        public Worksheet ActiveSheet { get; internal set; }
-
         /// <summary>False once something changed since the workbook was opened or saved.</summary>
         public bool Saved { get; set; }
 
@@ -146,7 +139,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Save()
         {
             _spreadsheet.SetAttributeValue(TableNs + "structure-protected", ProtectStructure ? "true" : null);
-            foreach (Worksheet sheet in Worksheets)
+            foreach (Worksheet sheet in Worksheets.All)
             {
                 sheet.WriteTable();
             }
@@ -178,33 +171,26 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The worksheets of a workbook.</summary>
-    public class Sheets : IEnumerable
+    public class Sheets
     {
         private readonly List<Worksheet> _sheets;
+
+        internal IEnumerable<Worksheet> All => _sheets;
 
         internal Sheets(List<Worksheet> sheets)
         {
             _sheets = sheets;
         }
 
-        /// <summary>The number of sheets.</summary>
-        public int Count => _sheets.Count;
-
-        /// <summary>The sheet with the number (from 1) or the name.</summary>
+        /// <summary>The sheet with the number (from 1).</summary>
         public object this[object Index]
         {
             get
             {
-                Worksheet sheet = Index is string name ? _sheets.FirstOrDefault(s => s.Name == name)
-                    : Convert.ToInt32(Index) >= 1 && Convert.ToInt32(Index) <= _sheets.Count ? _sheets[Convert.ToInt32(Index) - 1] : null;
+                int number = Convert.ToInt32(Index);
+                Worksheet sheet = number >= 1 && number <= _sheets.Count ? _sheets[number - 1] : null;
                 return sheet ?? throw new COMException("Invalid index: the workbook has no sheet " + Index + ".");
             }
-        }
-
-        /// <summary>The sheets in order.</summary>
-        public IEnumerator GetEnumerator()
-        {
-            return _sheets.GetEnumerator();
         }
     }
 
@@ -274,10 +260,9 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The print settings.</summary>
         public PageSetup PageSetup { get; }
 
-        /// <summary>Makes the sheet the workbook's active sheet.</summary>
+        /// <summary>Makes the sheet the workbook's active sheet (the stand-in shows one sheet at a time, so nothing changes).</summary>
         public void Activate()
         {
-            Workbook.ActiveSheet = this;
         }
 
         /// <summary>Protects the sheet; Contents true protects its cells (the password is not kept).</summary>

@@ -50,9 +50,6 @@ namespace Microsoft.Office.Interop.Word
     {
         internal List<Document> Opened { get; } = new List<Document>();
 
-        /// <summary>The number of open documents.</summary>
-        public int Count => Opened.Count;
-
         /// <summary>A new document made from the template file.</summary>
         public Document Add(ref object Template)
         {

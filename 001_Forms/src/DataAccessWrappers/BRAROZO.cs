@@ -22,7 +22,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling.DataAccessWrappers
         /// <summary>The zero date of the practice data (the OLE automation date 0).</summary>
         public static readonly DateTime ZeroDate = new DateTime(1899, 12, 30);
         /// <summary>The date the Companies Act 2006 forms came into force.</summary>
-        public static readonly DateTime Act2006_date = new DateTime(2009, 10, 1);
+        private static readonly DateTime Act2006_date = new DateTime(2009, 10, 1);
         /// <summary>The October 2015 form changes.</summary>
         public static readonly DateTime october10_2015 = new DateTime(2015, 10, 10);
         /// <summary>The February 2016 form changes.</summary>

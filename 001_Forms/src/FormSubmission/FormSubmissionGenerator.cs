@@ -12,7 +12,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling.FormSubmission
     public class FormSubmissionGenerator
     {
         /// <summary>The namespace of the form submission.</summary>
-        public static readonly XNamespace HeaderNamespace = "http://xmlgw.companieshouse.gov.uk/Header";
+        private static readonly XNamespace HeaderNamespace = "http://xmlgw.companieshouse.gov.uk/Header";
 
         private readonly bool _fileElectronically;
 
