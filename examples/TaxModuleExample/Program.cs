@@ -90,8 +90,30 @@ internal static unsafe class Program
         Module1.ExitLock();
         Module1.ExitLock();
         Console.WriteLine($"B7 lock: references {before} -> {held} -> {Module1.lockCount}, lock object {(Module1.IsLockCreated() ? "kept" : "released")}");
-        Console.WriteLine($"B7 domain exit callback: {Module1.DomainExitCallback(null)}, native start-up owned {Module1.ownsNativeStartup}");
+        // The native half's atexit registrations: one function in the domain's table, one in the process's.
+        Register(ref Module1.__onexitend_app_domain, &DomainExitFunction);
+        Register(ref Module1.onExitEnd, &ProcessExitFunction);
+        Module1.OnDomainUnload(null, EventArgs.Empty);
+        Console.WriteLine($"B7 after unload: domains {Module1.domainCount}, tables freed {Module1.__onexitbegin_app_domain == null && Module1.onExitBegin == null}, "
+            + $"lock references {Module1.lockCount}, lock object {(Module1.IsLockCreated() ? "kept" : "released")}, default domain initialised {Module1.defaultDomainInitialized}");
         return 0;
+    }
+
+    private static void Register(ref void** encodedEnd, delegate*<void> function)
+    {
+        void** end = (void**)Module1.DecodePointer(encodedEnd);
+        *end = Module1.EncodePointer(function);
+        encodedEnd = (void**)Module1.EncodePointer(end + 1);
+    }
+
+    private static void DomainExitFunction()
+    {
+        Console.WriteLine("B7 unload: the domain's atexit function ran");
+    }
+
+    private static void ProcessExitFunction()
+    {
+        Console.WriteLine("B7 unload: the process's atexit function ran");
     }
 
     private static std.NarrowString* NewString()

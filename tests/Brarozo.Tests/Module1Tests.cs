@@ -176,29 +176,38 @@ namespace Brarozo.Tests
             Assert.False(Module1.IsLockCreated());
         }
 
-        [Fact]
-        public void LoadFailureRaisesModuleLoadExceptionAndUndoesTheCount()
+        private static int domainExitRuns;
+
+        private static void DomainExitFunction()
         {
-            LanguageSupport* languageSupport = Module1.ConstructLanguageSupport((LanguageSupport*)Marshal.AllocHGlobal(sizeof(LanguageSupport)));
-            ModuleLoadException failure = Assert.Throws<ModuleLoadException>(() => Module1.InitializeLanguageSupport(languageSupport));
-            Assert.Equal(Module1.GetRootedString((RootedString*)languageSupport), failure.Message);
-            Assert.IsType<EntryPointNotFoundException>(failure.InnerException);
-            Assert.Equal(0, Module1.domainCount);
-            Module1.DestroyLanguageSupport(languageSupport);
+            domainExitRuns++;
         }
 
         [Fact]
-        public void DomainUnloadTearsDownOnce()
+        public void StartUpCompletesAndUnloadRunsTheDomainAtexitTableOnce()
         {
-            Module1.domainInitialized = 1;
+            // xunit runs the tests in a domain of its own, so the default domain's part (the process table) is not started here.
+            Module1.ReleaseLockObject();
+            Module1.lockCount = 0;
+            Module1.domainCount = 0;
+            Module1.domainInitialized = 0;
             Module1.exitStarted = 0;
-            Module1.domainCount = 1;
-            Module1.defaultDomainInitialized = true;
-            Module1.processEntered = true;
+            LanguageSupport* languageSupport = Module1.ConstructLanguageSupport((LanguageSupport*)Marshal.AllocHGlobal(sizeof(LanguageSupport)));
+            Module1.InitializeLanguageSupport(languageSupport);
+            Module1.DestroyLanguageSupport(languageSupport);
+            Assert.Equal(1, Module1.domainCount);
+            Assert.Equal(1, Module1.lockCount);
+
+            // The native half's atexit registration: one function in the domain's table.
+            void** end = (void**)Module1.DecodePointer(Module1.__onexitend_app_domain);
+            *end = Module1.EncodePointer((delegate*<void>)&DomainExitFunction);
+            Module1.__onexitend_app_domain = (void**)Module1.EncodePointer(end + 1);
             Module1.OnDomainUnload(null, EventArgs.Empty);
             Module1.OnDomainUnload(null, EventArgs.Empty);
+            Assert.Equal(1, domainExitRuns);
             Assert.Equal(0, Module1.domainCount);
-            Assert.False(Module1.defaultDomainInitialized);
+            Assert.True(Module1.__onexitbegin_app_domain == null);
+            Assert.False(Module1.IsLockCreated());
         }
     }
 }
