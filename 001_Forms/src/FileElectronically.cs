@@ -34,7 +34,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
             Controls.Add(new Label
             {
                 Name = "questionLabel", Left = 12, Top = 12, Width = 436, Height = 80,
-                Text = "File the " + FormSubmissionGenerator.FormIdentifier(formType) + " form with Companies House electronically now?\n\n"
+                Text = "File " + (formType == 0 ? "this" : "the " + FormSubmissionGenerator.FormIdentifier(formType)) + " form with Companies House electronically now?\n\n"
                     + "\"File with attachments\" shows the form first, so that documents (PDF) can be added to it."
             });
             Button file = new Button { Name = "fileButton", Text = "File now", DialogResult = DialogResult.Yes, Left = 12, Top = 108, Width = 130 };

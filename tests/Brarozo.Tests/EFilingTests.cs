@@ -30,6 +30,7 @@ namespace Brarozo.Tests
                     {
                         _seen.Add(form);
                         Titles.Add(form.Text);
+                        Questions.Add(form.Controls.Find("questionLabel", false).FirstOrDefault()?.Text);
                         form.DialogResult = answers[Titles.Count - 1];
                     }
                 };
@@ -37,6 +38,8 @@ namespace Brarozo.Tests
             }
 
             public List<string> Titles { get; } = new List<string>();
+
+            public List<string> Questions { get; } = new List<string>();
 
             public void Dispose()
             {
@@ -117,6 +120,19 @@ namespace Brarozo.Tests
                 Assert.Equal("2027-05-28", (string)Client(practice.Data, "ACME01").Attribute("nextCS01Date"));
                 Assert.Contains("event_type=3006 cl_record_type=1 cl_internal_id=1 event_curr=2", File.ReadAllText(Path.Combine(practice.Folder, "events.log")));
                 Assert.Single(KeptRequests(practice));
+            }
+        }
+
+        [Fact]
+        public void FileNowFilesTheFormWhoseTypeIsNotYetSet()
+        {
+            using (PracticeFixture practice = new PracticeFixture())
+            using (GatewayStandIn gateway = new GatewayStandIn(practice.Folder))
+            using (Dialogs dialogs = new Dialogs(DialogResult.Yes, DialogResult.OK))
+            {
+                Assert.True(practice.Filing("ACME01", 1, "ad01", 0, FormState.FLRecordForFiling, Format.CHFormSubmsn, false).ProcessForm());
+                Assert.StartsWith("File this form with Companies House electronically now?", dialogs.Questions[0]);
+                Assert.StartsWith("AD01", (string)gateway.Submissions.Single().Attribute("form"));
             }
         }
 
