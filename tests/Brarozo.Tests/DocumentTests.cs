@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Brarozo.BusinessObjects.CoSec.CHFiling;
 using Brarozo.BusinessObjects.CoSec.CHFiling.FilingCore;
@@ -10,8 +11,7 @@ using Xunit;
 namespace Brarozo.Tests
 {
     /// <summary>
-    /// Forms produced as a Word document (A3), as HMRC's ERS spreadsheet through ExcelViewer and ERSMapping_v1 (A4;
-    /// Mono stops ProcessExcelVersion at its Excel check) and as the AA02 HTML page (A5).
+    /// Forms produced as a Word document (A3), as HMRC's ERS spreadsheet on the Excel stand-in (A4) and as the AA02 HTML page (A5).
     /// </summary>
     public class DocumentTests
     {
@@ -48,46 +48,55 @@ namespace Brarozo.Tests
             }
         }
 
-        [Theory]
-        [InlineData(15, 13, 3, "AP", 42)]
-        [InlineData(26, 9, 1, "AN", 40)]
-        public void ErsSpreadsheetGetsOneRowPerAcquisitionWithinThePrintRange(int year, int xlSheetUsed, int startColumn, string lastColumn, int columns)
+        [Fact]
+        public void ErsSpreadsheetIsFilledWithEachAcquisitionPrintedAndMarkedInBatch()
         {
             using (PracticeFixture practice = new PracticeFixture())
             {
-                string workbook = Path.Combine(practice.Folder, "ers.ods");
-                File.Copy(Path.Combine(Templates, "HMRC", "ERS(" + year + ").ods"), workbook);
-                ExcelViewer excel = new ExcelViewer(workbook);
-                ERSMapping_v1 mapping = new ERSMapping_v1(ErsXml(
-                    "<DateAcquired>2025-06-01</DateAcquired><EmployeeName>JOHN</EmployeeName><NumberOfSecurities>100</NumberOfSecurities>",
-                    "<DateAcquired>2025-09-15</DateAcquired><DOTASReference>12345678</DOTASReference><EmployeeName>MARY</EmployeeName><RemittanceBasisAdjustment>true</RemittanceBasisAdjustment>",
-                    "<DateAcquired>2026-01-31</DateAcquired><EmployeeName>PETER</EmployeeName>"));
-                int row = 1;
-                while (mapping.PopulateExcelSheetData(row))
-                {
-                    excel.SetSheetData(mapping.Data(), xlSheetUsed + row, startColumn);
-                    row++;
-                }
-                string printRange = "$A$1:$" + lastColumn + "$" + (xlSheetUsed + row - 1);
+                Directory.CreateDirectory(Path.Combine(practice.Programs, "Report Templates", "HMRC"));
+                File.Copy(Path.Combine(Templates, "HMRC", "ERS(15).ods"), Path.Combine(practice.Programs, "Report Templates", "HMRC", "ERS(15).ods"));
+                FormFilingDelegate filing = practice.Filing("ACME01", 6, "ers(15)", 0, FormState.FLRecordForFiling, Format.CHFormExcel);
+                PracticeFixture.WhenShown<HMRCInformationForERS>(notice => notice.Close());
 
-                excel.Print(true, printRange);
-                excel.ProtectEverything();
-                excel.Save();
-                excel.CloseExcelViewer();
+                filing.ProcessForm();
 
                 string[] printed = File.ReadAllLines(Directory.GetFiles(Path.Combine(practice.Folder, "spool")).Single());
-                Assert.Equal("ers.ods - Other_Acquisition - " + printRange + " - landscape", printed[0]);
-                Assert.Equal(xlSheetUsed + 3, printed.Length - 1);
-                string[][] rows = printed.Skip(xlSheetUsed + 1).Select(l => l.Split('\t')).ToArray();
-                Assert.Equal(new[] { "2025-06-01", "2025-09-15", "2026-01-31" }, rows.Select(r => r[startColumn - 1]));
-                Assert.Equal(new[] { "NO", "YES", "NO" }, rows.Select(r => r[startColumn]));
-                Assert.Equal(new[] { "", "12345678", "" }, rows.Select(r => r[startColumn + 1]));
-                Assert.Equal(new[] { "JOHN", "MARY", "PETER" }, rows.Select(r => r[startColumn + 2]));
-                Assert.Equal("100", rows[0][startColumn + 22]);
-                Assert.Equal(new[] { "NO", "YES", "NO" }, rows.Select(r => r.Length == columns ? r[columns - 1] : "(row does not end in column " + lastColumn + ")"));
-                XElement table = XDocument.Load(workbook).Descendants().Single(e => e.Name.LocalName == "table");
+                Assert.EndsWith(".ods - Other_Acquisition - $A$1:$AP$15 - landscape", printed[0]);
+                Assert.Equal(16, printed.Length);
+                string[][] rows = printed.Skip(14).Select(l => l.Split('\t')).ToArray();
+                Assert.Equal(new[] { "2025-06-01", "2025-09-15" }, rows.Select(r => r[2]));
+                Assert.Equal(new[] { "JOHN", "MARY" }, rows.Select(r => r[5]));
+                Assert.Equal(new[] { "100", "50" }, rows.Select(r => r[25]));
+                Assert.Equal(new[] { "NO", "NO" }, rows.Select(r => r.Length == 42 ? r[41] : "(row does not end in column AP)"));
+                Assert.Equal("ers(15)", (string)practice.Event("ACME01", 6).Element("Printed").Attribute("formDesc"));
+            }
+        }
+
+        [Fact]
+        public void ErsSpreadsheetShownToTheUserIsProtectedSavedLoggedAndMarkedWhenPrinted()
+        {
+            using (PracticeFixture practice = new PracticeFixture())
+            {
+                Directory.CreateDirectory(Path.Combine(practice.Programs, "Report Templates", "HMRC"));
+                File.Copy(Path.Combine(Templates, "HMRC", "ERS(26).ods"), Path.Combine(practice.Programs, "Report Templates", "HMRC", "ERS(26).ods"));
+                FormFilingDelegate filing = practice.Filing("ACME01", 6, "ers(26)", 0, FormState.FLRecordForFiling, Format.CHFormExcel, false);
+
+                using (EFilingTests.Dialogs dialogs = new EFilingTests.Dialogs(DialogResult.OK, DialogResult.Cancel, DialogResult.Yes))
+                {
+                    filing.ProcessForm();
+
+                    Assert.EndsWith(".ods - Print Preview", dialogs.Titles[1]);
+                    Assert.Equal("Company Secretarial Forms", dialogs.Titles[2]);
+                }
+
+                XElement table = XDocument.Load((string)practice.Data.Elements("Document").Single().Attribute("file")).Descendants().Single(e => e.Name.LocalName == "table");
                 Assert.Equal("true", (string)table.Attributes().Single(a => a.Name.LocalName == "protected"));
-                Assert.Contains("PETER", table.Value);
+                XNamespace ods = "urn:oasis:names:tc:opendocument:xmlns:table:1.0";
+                XElement[] rows = table.Elements(ods + "table-row").Where(r => r.Value.StartsWith("2025-")).ToArray();
+                Assert.Equal(new[] { "2025-06-01", "2025-09-15" }, rows.Select(r => r.Elements(ods + "table-cell").First().Value));
+                Assert.Equal(10, rows[0].ElementsBeforeSelf().Sum(r => (int?)r.Attribute(ods + "number-rows-repeated") ?? 1) + 1);
+                Assert.Contains("MARY", rows[1].Value);
+                Assert.Equal("ers(26)", (string)practice.Event("ACME01", 6).Element("Printed").Attribute("formDesc"));
             }
         }
 

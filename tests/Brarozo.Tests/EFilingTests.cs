@@ -16,7 +16,7 @@ namespace Brarozo.Tests
     public class EFilingTests
     {
         /// <summary>Answers the dialogs that open, in turn, and records their titles.</summary>
-        private sealed class Dialogs : IDisposable
+        internal sealed class Dialogs : IDisposable
         {
             private readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 100 };
             private readonly HashSet<Form> _seen = new HashSet<Form>();

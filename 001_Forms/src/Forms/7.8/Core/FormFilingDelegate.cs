@@ -327,7 +327,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
 
         private bool CheckForExcelInstall(clientMessageDetails messageDetails, int yearSuffix)
         {
-            if (Type.GetTypeFromProgID("Excel.Application") == null)
+            if (Type.GetType("Mono.Runtime") == null && Type.GetTypeFromProgID("Excel.Application") == null)
             {
                 MessageBox.Show("Form ERS " + yearSuffix.ToString() + " is a Microsoft Excel template provided by HMRC. Please note that you will therefore need Microsoft Excel installed to view this file.", GenerateCaption(messageDetails, yearSuffix), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return false;
