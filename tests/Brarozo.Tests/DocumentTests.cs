@@ -100,6 +100,23 @@ namespace Brarozo.Tests
             }
         }
 
+        [Fact]
+        public void ErsSheetTakesAColumnOfValuesCellByCell()
+        {
+            using (PracticeFixture practice = new PracticeFixture())
+            {
+                string copy = Path.Combine(practice.Folder, "ERS(15).ods");
+                File.Copy(Path.Combine(Templates, "HMRC", "ERS(15).ods"), copy);
+                ExcelViewer viewer = new ExcelViewer(copy);
+                viewer.SetMultipleCellValues(20, 3, new[] { "JOHN", "MARY" });
+                viewer.Print(true, "$A$1:$C$22");
+                viewer.CloseExcelViewer();
+
+                string[] printed = File.ReadAllLines(Directory.GetFiles(Path.Combine(practice.Folder, "spool")).Single());
+                Assert.Equal(new[] { "JOHN", "MARY", "" }, printed.Skip(20).Select(l => l.Split('\t').ElementAtOrDefault(2) ?? ""));
+            }
+        }
+
         [Theory]
         [InlineData("true", "8", "1", "HM1", "YES|YES||")]
         [InlineData("true", "8", "2", "HM1", "YES|NO|YES|HM1")]

@@ -293,6 +293,7 @@ namespace Brarozo.Tests
                 Assert.Equal(succeeded, polling.testSucceeded);
                 Assert.Equal(new[] { title }, dialogs.Titles);
                 Assert.Empty(gateway.Submissions);
+                polling.Clean();
             }
         }
     }

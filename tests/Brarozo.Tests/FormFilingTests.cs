@@ -53,6 +53,25 @@ namespace Brarozo.Tests
         }
 
         [Theory]
+        [InlineData("cs01", Forms.CS01_01_2024)]
+        [InlineData("llcs01", Forms.LLCS01_01_2024)]
+        public void ConfirmationStatementAfterOneFiledSinceVerificationIsNotTheFeb2026Form(string desc, Forms expected)
+        {
+            using (PracticeFixture practice = new PracticeFixture())
+            {
+                XDocument data = XDocument.Load(practice.DataFile);
+                XElement acme = data.Root.Elements("Client").First();
+                acme.Elements("Event").Single(e => (int)e.Attribute("id") == 2).SetAttributeValue("formDesc", desc);
+                acme.Add(new XElement("Event", new XAttribute("id", 7), new XAttribute("brarozoId", 107), new XAttribute("formDesc", desc), new XAttribute("date", "2026-01-10"),
+                    new XElement("Printed", new XAttribute("date", "2026-01-10"))));
+                data.Save(practice.DataFile);
+                FormFilingDelegate filing = practice.Filing("ACME01", 2, desc, 0, FormState.PRINTING, Format.CHFormSimpleText);
+                filing.ProcessForm();
+                Assert.Equal(expected, filing.formType);
+            }
+        }
+
+        [Theory]
         [InlineData(DialogResult.OK, "MR01", Forms.MR01, true)]
         [InlineData(DialogResult.Yes, "mg01", Forms.MG01, true)]
         [InlineData(DialogResult.Cancel, "mg01", Forms.MG01, false)]

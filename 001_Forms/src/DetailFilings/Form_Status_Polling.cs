@@ -288,10 +288,9 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
 
       public void Clean()
       {
-         brarozoObj.StatusMessage("");
-
          if (brarozoObj != null)
          {
+            brarozoObj.StatusMessage("");
             brarozoObj.FinalDispose();
             brarozoObj = null;
          }
@@ -397,7 +396,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                if (!brarozoObj.UpdateEfileStatus(submissionNumber, (short)EFileStatusToStore, rejectReference, (short)updatedBy))
                {
                   LogError("Failed to update database for submission number '" +
-                     submissionNumber.ToString().PadLeft(6, '0') + "' with efile status '" +
+                     submissionNumber.ToString("X").PadLeft(6, '0') + "' with efile status '" +
                      statusCode + "'");
                }
 
@@ -424,7 +423,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                                 if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eRejectReasonAndDescription, rejectCode + ", " + rejectDescription, firstNote))
                                 {
                                     LogError("Failed to update database for submission number '" +
-                                        submissionNumber.ToString().PadLeft(6, '0') + "' with rejection description '" + 
+                                        submissionNumber.ToString("X").PadLeft(6, '0') + "' with rejection description '" + 
                                         rejectCode + ", " + rejectDescription + "'");
                                 }
                                 firstNote = false;
@@ -454,7 +453,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                          if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eCompanyNumber, companyNumber, firstNote))
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with company number '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with company number '" +
                               companyNumber + "'");
                         }
                         firstNote = false;
@@ -467,7 +466,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                          if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eIncorporationDate, incorpDateString, firstNote))
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with incorporation date '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with incorporation date '" +
                               incorpDateString + "'");
                         }
                         firstNote = false;
@@ -478,7 +477,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                          if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eAuthenticationCode, authCode, firstNote))
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with authentication code '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with authentication code '" +
                               authCode + "'");
                         }
                         firstNote = false;
@@ -490,7 +489,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                         if (!brarozoObj.UpdateEfileIncorpDetails(submissionNumber, companyNumber, authCode, incorpDateString ) )
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with incorporation details '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with incorporation details '" +
                               companyNumber + ", " + authCode + ", " + incorpDate + "'");
                         }
                         firstNote = false;
@@ -516,7 +515,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                         if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eGenericMessage, internalFailureString, firstNote))
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with examiner details '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with examiner details '" +
                               internalFailureString + "'");
                         }
 
@@ -527,7 +526,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                          if (!brarozoObj.UpdateEfileNotes(submissionNumber, (short)NoteType.eExaminerDetails, examinerString, firstNote))
                         {
                            LogError("Failed to update database for submission number '" +
-                              submissionNumber.ToString().PadLeft(6, '0') + "' with examiner details '" +
+                              submissionNumber.ToString("X").PadLeft(6, '0') + "' with examiner details '" +
                               examinerString + "'");
                         }
                      }

@@ -2455,7 +2455,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                     _formDescription = "LL CS01 - Confirmation Statement for a Limited Liability Partnership (LLP)";
                     if (brarozoObj.CHState == FilingCore.FormState.READYTOSTORE)
                     {
-                        if (brarozoObj.IsDateOrLater(DataAccessWrappers.BRAROZO.Feb01_2026) && Common.Common_new.CommonFunctions.HasNonCorporateInvolvements(brarozoObj))
+                        if (brarozoObj.IsDateOrLater(DataAccessWrappers.BRAROZO.Feb01_2026) && !Common.Common_new.CommonFunctions.IN01OrCS01FiledSinceDate(brarozoObj, DataAccessWrappers.BRAROZO.ECCT_Verification_ID_Update_date, true) && Common.Common_new.CommonFunctions.HasNonCorporateInvolvements(brarozoObj))
                             formType = Forms.LLCS01_Feb2026;
                         else if (brarozoObj.IsDateOrLater(DataAccessWrappers.BRAROZO.ECCT_Verification_ID_Update_date) && !Common.Common_new.CommonFunctions.IN01OrCS01FiledSinceDate(brarozoObj, DataAccessWrappers.BRAROZO.ECCT_Verification_ID_Update_date, true) && Common.Common_new.CommonFunctions.HasNonCorporateInvolvements(brarozoObj))
                             formType = Forms.LLCS01_NCO;

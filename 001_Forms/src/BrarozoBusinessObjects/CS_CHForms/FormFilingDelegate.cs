@@ -246,7 +246,8 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                             {
                                 showFileElectronically = atts.ShowDialog();
                             }
-                            if (!CHOSValidation())
+                            atts.Dispose();
+                            if (showFileElectronically != DialogResult.No && !CHOSValidation())
                             {
                                 showFileElectronically = DialogResult.No;
                             }
@@ -373,11 +374,12 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                                                             {
                                                                 FileElectronically atts = new FileElectronically(formSubmissionXml, true, formType);
                                                                 showFileElectronically = atts.ShowDialog();
-                                                                if (!CHOSValidation())
+                                                                if (showFileElectronically == DialogResult.Yes && !CHOSValidation())
                                                                 {
                                                                     showFileElectronically = DialogResult.No;
                                                                 }
                                                                 formSubmissionXml = atts.chXML;
+                                                                atts.Dispose();
                                                                 if (showFileElectronically == DialogResult.Yes)
                                                                 {
                                                                     if (validatePreSubmission())

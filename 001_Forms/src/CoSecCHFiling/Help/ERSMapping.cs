@@ -235,7 +235,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                     if (companyType == "8")
                     {
                         node = root.SelectSingleNode(@"ns1:Form/ns1:EmploymentRelatedSecurities2015/ns1:BusinessType", nsmgr);
-                        string businessType = node.InnerText;
+                        string businessType = node != null ? node.InnerText : "";
                         if (businessType == "1")
                         {
                             _excel_row_data.Add("YES");

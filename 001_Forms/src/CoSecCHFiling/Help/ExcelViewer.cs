@@ -39,8 +39,13 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
         public void SetMultipleCellValues(int startCellX, int startCellY, string[] data)
         {
             Range startCell = oSheet.Cells[startCellX, startCellY] as Range;
-            Range endCell = oSheet.Cells[startCellX + data.Count<string>(), startCellY] as Range;
-            oSheet.Range[startCell, endCell].Value2 = data;
+            Range endCell = oSheet.Cells[startCellX + data.Count<string>() - 1, startCellY] as Range;
+            object[,] column = new object[data.Length, 1];
+            for (int i = 0; i < data.Length; i++)
+            {
+                column[i, 0] = data[i];
+            }
+            oSheet.Range[startCell, endCell].Value2 = column;
         }
 
         public void DisplayPrintPreview(bool landscapePage, string printArea = "")

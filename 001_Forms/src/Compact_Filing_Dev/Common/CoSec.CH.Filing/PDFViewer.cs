@@ -839,6 +839,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                 else
                 {
                     // Delete the file if it already exists.
+                    lPDFXMLFileName = "cosec_form.xml";
                     if (File.Exists(lPDFXMLFileName))
                         File.Delete(lPDFXMLFileName);
                     lPDFXMLFileName = null;
@@ -921,6 +922,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                 else
                 {
                     // Delete the file if it already exists.
+                    lPDFXMLFileName = "cosec_form.xml";
                     if (File.Exists(lPDFXMLFileName))
                         File.Delete(lPDFXMLFileName);
                     lPDFXMLFileName = null;

@@ -248,7 +248,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                             else
                             {
                                 res = efileForm.ShowDialog();
-                                if (!this.CHOSValidation())
+                                if (res == DialogResult.Yes && !this.CHOSValidation())
                                 {
                                     res = DialogResult.No;
                                 }

@@ -177,11 +177,11 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
                     XmlGenericValidation.XmlGenericValidation.AddExternalValidationResult(result2);
                 }
 
-                RaiseValidationMessage |= _generatorErrors.Count > 0;
                 if (submissionManuallyEdited)
                 {
                     _generatorErrors.Clear();
                 }
+                RaiseValidationMessage |= _generatorErrors.Count > 0;
                 foreach (GeneratorError gme in _generatorErrors)
                 {
                     XmlGenericValidation.XmlGenericValidation.AddExternalValidationResult(GeneratorErrorConverter(gme));
