@@ -1,4 +1,4 @@
-// Module1 members that the first commit's two halves call but do not hold.
+// Module1's runtime support: the telemetry gate, native memory and strings, the lock object, and the module's start-up and exit.
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
