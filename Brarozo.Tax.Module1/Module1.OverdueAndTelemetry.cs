@@ -2,12 +2,12 @@ internal partial class Module1 {
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerConstruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
+    internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* p0, std.NarrowString* p1);
 
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerWrite", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* p0, std.n* p1);
+    internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* p0, std.NarrowString* p1);
 
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerDestruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
@@ -40,9 +40,8 @@ internal partial class Module1 {
     internal static unsafe bool SCON_IsOverDue(sbyte* p_input_date_str, int p_days) {
         bool isOverDue = false;
         string inputDateText = new string(p_input_date_str);
-        System.DateTime inputDate = default(System.DateTime);
-        if (System.DateTime.TryParse(inputDateText, out inputDate)) {
-            System.DateTime limitDate = System.DateTime.Now.Date.AddDays((double)(-p_days));
+        if (System.DateTime.TryParse(inputDateText, out System.DateTime inputDate)) {
+            System.DateTime limitDate = System.DateTime.Now.Date.AddDays(-p_days);
             if (System.DateTime.Compare(inputDate, limitDate) < 0) {
                 isOverDue = true;
             }
@@ -53,24 +52,24 @@ internal partial class Module1 {
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static bool IsTelemetryEnabled() {
-        if (!bv) {
-            bv = true;
+        if (!telemetryChecked) {
+            telemetryChecked = true;
             try {
                 string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string telemetryPath = System.IO.Path.Combine(directory, "Brarozo.Telemetry.dll");
                 System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
                 System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
-                bw = (bool)trackType.GetProperty("IsEnabled", System.Reflection.BindingFlags.Static |
-                         System.Reflection.BindingFlags.Public).GetValue((object)null, (object[])null);
-                if (!ez()) {
-                    bw = false;
+                telemetryEnabled = (bool)trackType.GetProperty("IsEnabled", System.Reflection.BindingFlags.Static |
+                         System.Reflection.BindingFlags.Public).GetValue(null, null);
+                if (!IsTelemetryAllowed()) {
+                    telemetryEnabled = false;
                 }
             } catch (System.Exception) {
-                bw = false;
+                telemetryEnabled = false;
             }
         }
 
-        return bw;
+        return telemetryEnabled;
     }
 
     internal static void SCON_Telemetry_Start() {
@@ -79,15 +78,15 @@ internal partial class Module1 {
                 string directory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string telemetryPath = System.IO.Path.Combine(directory, "Brarozo.Telemetry.dll");
                 System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
-                object startArgument = fb(telemetryAssembly);
+                object startArgument = CreateTelemetryStartArgument(telemetryAssembly);
                 object[] arguments = new object[] { startArgument };
                 System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
                 System.Type[] parameterTypes = new System.Type[] { arguments[0].GetType() };
                 System.Reflection.MethodInfo startMethod = trackType.GetMethod("Start", parameterTypes);
-                startMethod.Invoke((object)null, arguments);
+                startMethod.Invoke(null, arguments);
             }
         } catch (System.Exception) {
-            bw = false;
+            telemetryEnabled = false;
         }
     }
 
@@ -99,10 +98,10 @@ internal partial class Module1 {
                 System.Reflection.Assembly telemetryAssembly = System.Reflection.Assembly.LoadFile(telemetryPath);
                 System.Type trackType = telemetryAssembly.GetType("Brarozo.Telemetry.API.Track");
                 trackType.GetMethod("Stop", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)
-                 .Invoke((object)null, (object[])null);
+                 .Invoke(null, null);
             }
         } catch (System.Exception) {
-            bw = false;
+            telemetryEnabled = false;
         }
     }
 }

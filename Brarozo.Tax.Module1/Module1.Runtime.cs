@@ -9,20 +9,20 @@ internal partial class Module1
     #region Telemetry
 
     /// <summary>Telemetry has been looked up in this process (set once, never reset).</summary>
-    internal static bool bv;
+    internal static bool telemetryChecked;
 
     /// <summary>The looked-up telemetry state; false for the rest of the process once a call into telemetry fails.</summary>
-    internal static bool bw;
+    internal static bool telemetryEnabled;
 
     /// <summary>The module's own gate after Track.IsEnabled: false when the BRAROZO_TELEMETRY_OPTOUT setting is 1 or true.</summary>
-    internal static bool ez()
+    internal static bool IsTelemetryAllowed()
     {
         string optOut = Environment.GetEnvironmentVariable("BRAROZO_TELEMETRY_OPTOUT");
         return optOut != "1" && !string.Equals(optOut, "true", StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>The argument of Track.Start: the telemetry API's product record for this module, or null when the telemetry assembly has no such type.</summary>
-    internal static object fb(Assembly telemetryAssembly)
+    internal static object CreateTelemetryStartArgument(Assembly telemetryAssembly)
     {
         Type productType = telemetryAssembly.GetType("Brarozo.Telemetry.API.ProductInfo");
         AssemblyName module = typeof(Module1).Assembly.GetName();

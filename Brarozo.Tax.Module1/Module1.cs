@@ -290,27 +290,19 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasResidentialFinanceCosts(int client_id, int tax_year)
 	{
-		ForeignPropertyResidentialFinanceCosts foreignPropertyResidentialFinanceCosts = null;
-		ResidentialFinanceCostsPartnerships residentialFinanceCostsPartnerships = null;
-		ResidentialIncomeAndCostsData residentialIncomeAndCostsData = null;
-		UKPropertyResidentialFinanceCosts uKPropertyResidentialFinanceCosts = null;
-		PMCOIntRef pmCOIntRef = new PMCOIntRef(PMCORef.Client, client_id);
-		PMCOIntRef client_ref = pmCOIntRef;
-		foreignPropertyResidentialFinanceCosts = new ForeignPropertyResidentialFinanceCosts(client_ref, tax_year);
-		residentialFinanceCostsPartnerships = new ResidentialFinanceCostsPartnerships(client_ref, tax_year);
-		residentialIncomeAndCostsData = new ResidentialIncomeAndCostsData(client_ref, tax_year);
-		uKPropertyResidentialFinanceCosts = new UKPropertyResidentialFinanceCosts(client_ref, tax_year);
-		bool hasData = foreignPropertyResidentialFinanceCosts.HasData() || residentialFinanceCostsPartnerships.HasData() || residentialIncomeAndCostsData.HasData() || uKPropertyResidentialFinanceCosts.HasData();
-		return hasData;
+		PMCOIntRef client_ref = new PMCOIntRef(PMCORef.Client, client_id);
+		ForeignPropertyResidentialFinanceCosts foreignPropertyResidentialFinanceCosts = new ForeignPropertyResidentialFinanceCosts(client_ref, tax_year);
+		ResidentialFinanceCostsPartnerships residentialFinanceCostsPartnerships = new ResidentialFinanceCostsPartnerships(client_ref, tax_year);
+		ResidentialIncomeAndCostsData residentialIncomeAndCostsData = new ResidentialIncomeAndCostsData(client_ref, tax_year);
+		UKPropertyResidentialFinanceCosts ukPropertyResidentialFinanceCosts = new UKPropertyResidentialFinanceCosts(client_ref, tax_year);
+		return foreignPropertyResidentialFinanceCosts.HasData() || residentialFinanceCostsPartnerships.HasData() || residentialIncomeAndCostsData.HasData() || ukPropertyResidentialFinanceCosts.HasData();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasForeignTaxCreditReliefCGTClaims(int client_id, int tax_year)
 	{
-		ForeignTaxCreditReliefCGTClaims foreignTaxCreditReliefCGTClaims = null;
-		PMCOIntRef pmCOIntRef = new PMCOIntRef(PMCORef.Client, client_id);
-		PMCOIntRef client_ref = pmCOIntRef;
-		foreignTaxCreditReliefCGTClaims = new ForeignTaxCreditReliefCGTClaims(client_ref, tax_year);
+		PMCOIntRef client_ref = new PMCOIntRef(PMCORef.Client, client_id);
+		ForeignTaxCreditReliefCGTClaims foreignTaxCreditReliefCGTClaims = new ForeignTaxCreditReliefCGTClaims(client_ref, tax_year);
 		return foreignTaxCreditReliefCGTClaims.HasData();
 	}
 
@@ -372,8 +364,7 @@ internal partial class Module1
 		int result;
 		if (((sbyte*)_Bound)[13] == 0)
 		{
-			byte isLess = ((*_Keyval < *(int*)((byte*)_Bound + 16)) ? ((byte)1) : ((byte)0));
-			result = ((isLess == 0) ? 1 : 0);
+			result = (*_Keyval < *(int*)((byte*)_Bound + 16)) ? 0 : 1;
 		}
 		else
 		{
@@ -388,8 +379,7 @@ internal partial class Module1
 		int result;
 		if (((sbyte*)_Bound)[13] == 0)
 		{
-			byte isLess = ((*_Keyval < *(int*)((byte*)_Bound + 16)) ? ((byte)1) : ((byte)0));
-			result = ((isLess == 0) ? 1 : 0);
+			result = (*_Keyval < *(int*)((byte*)_Bound + 16)) ? 0 : 1;
 		}
 		else
 		{
@@ -445,14 +435,12 @@ internal partial class Module1
 
 	internal unsafe static void ExportTaxCalcJson(std.NarrowString* json, int client_id, int tax_year)
 	{
-		JSONDebugService jSONDebugService = null;
-		PMCOIntRef pmCOIntRef = new PMCOIntRef(PMCORef.Client, client_id);
-		PMCOIntRef client_ref = pmCOIntRef;
+		PMCOIntRef client_ref = new PMCOIntRef(PMCORef.Client, client_id);
 		_ = BrarozoDataModel.Instance;
 		BrarozoDataModel.Reset();
-		jSONDebugService = new JSONDebugService(client_ref, tax_year);
+		JSONDebugService jsonDebugService = new JSONDebugService(client_ref, tax_year);
 		sbyte* pointer = GetConstStringPointer((std.NarrowStringData*)json);
-		jSONDebugService.SaveJsonToDisk(new string(pointer));
+		jsonDebugService.SaveJsonToDisk(new string(pointer));
 	}
 
 	internal unsafe static void MarshalToNativeString(string p_source, std.NarrowString* p_dest)
@@ -462,8 +450,7 @@ internal partial class Module1
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(p_source);
 			sbyte* value = (sbyte*)intPtr.ToPointer();
 			AssignCString(p_dest, value);
-			IntPtr intPtr2 = new IntPtr(value);
-			Marshal.FreeHGlobal(intPtr2);
+			Marshal.FreeHGlobal(intPtr);
 		}
 		else
 		{
@@ -510,7 +497,7 @@ internal partial class Module1
 		{
 			end++;
 		}
-		return AssignChars(value, _Ptr, (uint)(int)(end - _Ptr));
+		return AssignChars(value, _Ptr, (uint)(end - _Ptr));
 	}
 
 	internal unsafe static std.NarrowString* AssignChars(std.NarrowString* value, sbyte* _Ptr, uint _Count)
@@ -751,7 +738,7 @@ internal partial class Module1
 			{
 				CleanupAfterLoadFailure(languageSupport, null);
 			}
-			ThrowModuleLoadException(GetRootedString((RootedString*)languageSupport), (Exception)null);
+			ThrowModuleLoadException(GetRootedString((RootedString*)languageSupport), null);
 		}
 	}
 
@@ -863,9 +850,8 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool expected = true;
 		int result = 0;
-		if (EnterLock() == expected)
+		if (EnterLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			onExitBegin = (void**)EncodePointer(intPtr.ToPointer());
@@ -880,8 +866,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool expected = true;
-		if (EnterLock() == expected)
+		if (EnterLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (void**)EncodePointer(intPtr.ToPointer());

@@ -77,11 +77,6 @@ namespace std
         internal PersonalTax.Data.TradeData* _Myval;
     }
 
-    /// <summary>The NLogger name and message string.</summary>
-    internal struct n
-    {
-    }
-
     /// <summary>A std::string_view.</summary>
     internal struct StringView
     {
