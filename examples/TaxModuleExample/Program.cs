@@ -1,4 +1,4 @@
-// Does the part of the tax module's native half: calls Module1's jobs B1-B7 on the command-line input.
+// Does the part of the tax module's native half: calls Module1's functions on the command-line input and prints each result.
 using System;
 using System.Globalization;
 using System.IO;
@@ -22,35 +22,35 @@ internal static unsafe class Program
         int year = int.Parse(args[3], CultureInfo.InvariantCulture);
 
         IntPtr date = Marshal.StringToHGlobalAnsi(args[0]);
-        Console.WriteLine($"B1 overdue: {args[0]} older than {days} days: {Module1.SCON_IsOverDue((sbyte*)date, days)}");
+        Console.WriteLine($"overdue: {args[0]} older than {days} days: {Module1.SCON_IsOverDue((sbyte*)date, days)}");
         Marshal.FreeHGlobal(date);
 
-        Console.WriteLine($"B2 telemetry: enabled {Module1.IsTelemetryEnabled()}");
+        Console.WriteLine($"telemetry: enabled {Module1.IsTelemetryEnabled()}");
         Module1.SCON_Telemetry_Start();
         Module1.SCON_Telemetry_Stop();
         string log = Environment.GetEnvironmentVariable("BRAROZO_TELEMETRY_LOG");
-        Console.WriteLine($"B2 telemetry: after start/stop enabled {Module1.IsTelemetryEnabled()}, recorded: "
+        Console.WriteLine($"telemetry: after start/stop enabled {Module1.IsTelemetryEnabled()}, recorded: "
             + (File.Exists(log) ? File.ReadAllText(log).Trim().Replace(Environment.NewLine, " | ") : "nothing"));
 
-        Console.WriteLine($"B3 client {client} {year}: residential finance costs {Module1.HasResidentialFinanceCosts(client, year)}, "
+        Console.WriteLine($"client {client} {year}: residential finance costs {Module1.HasResidentialFinanceCosts(client, year)}, "
             + $"foreign tax credit relief CGT claims {Module1.HasForeignTaxCreditReliefCGTClaims(client, year)}");
 
         std.NarrowString* json = NewString();
         Module1.MarshalToNativeString(args[4], json);
         Module1.ExportTaxCalcJson(json, client, year);
         string exported = new JSONDebugService(new PMCOIntRef(PMCORef.Client, client), year).FilePath;
-        Console.WriteLine($"B4 export: {exported}: {File.ReadAllText(exported)}");
+        Console.WriteLine($"export: {exported}: {File.ReadAllText(exported)}");
 
         std.NarrowString* text = NewString();
         Module1.MarshalToNativeString(args[5], text);
-        Console.WriteLine($"B5 marshal: \"{Read(text)}\" size {text->_Mysize} capacity {text->_Myres}");
+        Console.WriteLine($"marshal: \"{Read(text)}\" size {text->_Mysize} capacity {text->_Myres}");
         Module1.MarshalToNativeString(args[5] + args[5], text);
-        Console.WriteLine($"B5 marshal twice as long: size {text->_Mysize} capacity {text->_Myres}");
+        Console.WriteLine($"marshal twice as long: size {text->_Mysize} capacity {text->_Myres}");
         std.NarrowString* moved = NewString();
         Module1.MoveString(moved, text);
-        Console.WriteLine($"B5 move: target size {moved->_Mysize}, source \"{Read(text)}\" capacity {text->_Myres}");
+        Console.WriteLine($"move: target size {moved->_Mysize}, source \"{Read(text)}\" capacity {text->_Myres}");
         Module1.MarshalToNativeString(null, moved);
-        Console.WriteLine($"B5 null clears: \"{Read(moved)}\" capacity {moved->_Myres}");
+        Console.WriteLine($"null clears: \"{Read(moved)}\" capacity {moved->_Myres}");
         foreach (std.NarrowString* s in new[] { (IntPtr)json, (IntPtr)text, (IntPtr)moved })
         {
             Module1.TidyString(s);
@@ -59,29 +59,29 @@ internal static unsafe class Program
 
         int unixTime = int.Parse(args[6], CultureInfo.InvariantCulture);
         long fileTime = Module1.UnixTimeToFileTime(unixTime);
-        Console.WriteLine($"B6 unix {unixTime} -> file time {fileTime} ({DateTime.FromFileTimeUtc(fileTime):u}) -> unix {Module1.FileTimeToUnixTime(fileTime)}");
+        Console.WriteLine($"unix {unixTime} -> file time {fileTime} ({DateTime.FromFileTimeUtc(fileTime):u}) -> unix {Module1.FileTimeToUnixTime(fileTime)}");
         byte[] guidBytes = Guid.Parse(args[7]).ToByteArray();
         fixed (byte* guid = guidBytes)
         {
-            Console.WriteLine($"B6 guid: {Module1.ToManagedGuid((_GUID*)guid)} (safe {Module1.ToManagedGuidSafe((_GUID*)guid)})");
+            Console.WriteLine($"guid: {Module1.ToManagedGuid((_GUID*)guid)} (safe {Module1.ToManagedGuidSafe((_GUID*)guid)})");
         }
         int token = typeof(Module1).GetMethod("NoOpFirst", BindingFlags.NonPublic | BindingFlags.Static).MetadataToken;
         delegate*<void*> method = Module1.ResolveMethodPointer((delegate*<void*>)(void*)token);
         ((delegate*<void>)method)();
-        Console.WriteLine($"B6 method token 0x{token:X8} -> function pointer 0x{(long)method:X}, called");
+        Console.WriteLine($"method token 0x{token:X8} -> function pointer 0x{(long)method:X}, called");
 
         CrtSupport.LanguageSupport languageSupport;
         Module1.ConstructLanguageSupport(&languageSupport);
         try
         {
             Module1.InitializeLanguageSupport(&languageSupport);
-            Console.WriteLine("B7 module load: initialised");
+            Console.WriteLine("module load: initialised");
         }
         catch (ModuleLoadException e)
         {
-            Console.WriteLine($"B7 module load: {e.GetType().Name}: {e.Message.Trim()} ({e.InnerException?.GetType().Name}: {e.InnerException?.Message})");
+            Console.WriteLine($"module load: {e.GetType().Name}: {e.Message.Trim()} ({e.InnerException?.GetType().Name}: {e.InnerException?.Message})");
         }
-        Console.WriteLine($"B7 after load: domains {Module1.domainCount}, process entered {Module1.processEntered}, lock references {Module1.lockCount}");
+        Console.WriteLine($"after load: domains {Module1.domainCount}, process entered {Module1.processEntered}, lock references {Module1.lockCount}");
         Module1.DestroyLanguageSupport(&languageSupport);
         int before = Module1.lockCount;
         Module1.EnterLock();
@@ -89,12 +89,12 @@ internal static unsafe class Program
         int held = Module1.lockCount;
         Module1.ExitLock();
         Module1.ExitLock();
-        Console.WriteLine($"B7 lock: references {before} -> {held} -> {Module1.lockCount}, lock object {(Module1.IsLockCreated() ? "kept" : "released")}");
+        Console.WriteLine($"lock: references {before} -> {held} -> {Module1.lockCount}, lock object {(Module1.IsLockCreated() ? "kept" : "released")}");
         // The native half's atexit registrations: one function in the domain's table, one in the process's.
         Register(ref Module1.__onexitend_app_domain, &DomainExitFunction);
         Register(ref Module1.onExitEnd, &ProcessExitFunction);
         Module1.OnDomainUnload(null, EventArgs.Empty);
-        Console.WriteLine($"B7 after unload: domains {Module1.domainCount}, tables freed {Module1.__onexitbegin_app_domain == null && Module1.onExitBegin == null}, "
+        Console.WriteLine($"after unload: domains {Module1.domainCount}, tables freed {Module1.__onexitbegin_app_domain == null && Module1.onExitBegin == null}, "
             + $"lock references {Module1.lockCount}, lock object {(Module1.IsLockCreated() ? "kept" : "released")}, default domain initialised {Module1.defaultDomainInitialized}");
         return 0;
     }
@@ -108,12 +108,12 @@ internal static unsafe class Program
 
     private static void DomainExitFunction()
     {
-        Console.WriteLine("B7 unload: the domain's atexit function ran");
+        Console.WriteLine("unload: the domain's atexit function ran");
     }
 
     private static void ProcessExitFunction()
     {
-        Console.WriteLine("B7 unload: the process's atexit function ran");
+        Console.WriteLine("unload: the process's atexit function ran");
     }
 
     private static std.NarrowString* NewString()

@@ -11,7 +11,7 @@ using Xunit;
 namespace Brarozo.Tests
 {
     /// <summary>
-    /// Forms produced as a Word document (A3), as HMRC's ERS spreadsheet on the Excel stand-in (A4) and as the AA02 HTML page (A5).
+    /// Forms produced as a Word document, as HMRC's ERS spreadsheet on the Excel stand-in and as the AA02 HTML page.
     /// </summary>
     public class DocumentTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Brarozo.Tests
 {
     /// <summary>
-    /// E-filing to Companies House (A6), status polling (A7) and the gateway test (A8) against the gateway stand-in.
+    /// E-filing to Companies House, status polling and the gateway test against the gateway stand-in.
     /// </summary>
     public class EFilingTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Brarozo.Tests
 {
-    /// <summary>Jobs B1-B7 of the tax module's managed part, run as its native half calls them.</summary>
+    /// <summary>The tax module's managed part, run as its native half calls it.</summary>
     public unsafe class Module1Tests
     {
         private static string NewFolder()
