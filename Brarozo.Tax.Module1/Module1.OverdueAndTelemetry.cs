@@ -2,25 +2,25 @@ internal partial class Module1 {
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerConstruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* p0, std.NarrowString* p1);
+    internal static extern unsafe Brarozo.Tools.Interop.NLogger* NLoggerConstruct(Brarozo.Tools.Interop.NLogger* logger, std.NarrowString* name);
 
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerWrite", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* p0, std.NarrowString* p1);
+    internal static extern unsafe void NLoggerWrite(Brarozo.Tools.Interop.NLogger* logger, std.NarrowString* message);
 
     [System.Runtime.InteropServices.DllImport("TaxModuleNative", EntryPoint = "NLoggerDestruct", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void NLoggerDestruct(Brarozo.Tools.Interop.NLogger* p0);
+    internal static extern unsafe void NLoggerDestruct(Brarozo.Tools.Interop.NLogger* logger);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int GetPivotalCustomerRefFromDB(sbyte* p0, int p1);
+    internal static extern unsafe int GetPivotalCustomerRefFromDB(sbyte* customerRef, int size);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int GetCustomerRef_Salesforce(sbyte* p0, int p1);
+    internal static extern unsafe int GetCustomerRef_Salesforce(sbyte* customerRef, int size);
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
@@ -29,12 +29,12 @@ internal partial class Module1 {
     [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetModuleFileNameA", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint GetModuleFileNameA(HINSTANCE__* p0, sbyte* p1, uint p2);
+    internal static extern unsafe uint GetModuleFileNameA(HINSTANCE__* module, sbyte* fileName, uint size);
 
     [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern void Sleep(uint p0);
+    internal static extern void Sleep(uint milliseconds);
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool SCON_IsOverDue(sbyte* p_input_date_str, int p_days) {
