@@ -97,8 +97,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
 
         private bool ShowEnhancedMessage()
         {
-            bool bShow = TestEnvironmentVariable(TT_DEVELOP) || TestEnvironmentVariable(TT_DEVELOP_COSEC_EX);
-            return bShow;
+            return TestEnvironmentVariable(TT_DEVELOP) || TestEnvironmentVariable(TT_DEVELOP_COSEC_EX);
         }
     }
 }

@@ -82,8 +82,8 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
             GovTalkMessageGenerator gtMsgGen = new GovTalkMessageGenerator(callingApplication == SoftwarePackage.CompS);
             gtMsgGen.initCHInfo(ref _brarozoObj);
             gtMsgGen.InitTransactionID(_brarozoObj);
-            uint huint = brarozoObj.GetNewSubmissionNumber();
-            SetSessionNumber(huint);
+            uint newSubmissionNumber = brarozoObj.GetNewSubmissionNumber();
+            SetSessionNumber(newSubmissionNumber);
             SetSessionNumberInXML();
             SetSoftwarePackageReference();
 
@@ -220,7 +220,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
 
                     bool isXMLEFilingForPaperOnlyReasonProofOfDeath = false;
 
-                    brarozoObj.ClientEvent.FormHasBeenEFiled(huint, isXMLEFilingForPaperOnlyReasonChangeOfName, isXMLEFilingForPaperOnlyReasonProofOfDeath, true);
+                    brarozoObj.ClientEvent.FormHasBeenEFiled(newSubmissionNumber, isXMLEFilingForPaperOnlyReasonChangeOfName, isXMLEFilingForPaperOnlyReasonProofOfDeath, true);
 
                     ClientReference clientRef = null;
                     if (brarozoObj.Client != null)
@@ -548,8 +548,7 @@ namespace Brarozo.BusinessObjects.CoSec.CHFiling
         {
             if (_parentWindowHandle != IntPtr.Zero)
             {
-                FormFilingDelegate.ParentWindowRef owner = new FormFilingDelegate.ParentWindowRef(_parentWindowHandle);
-                return owner;
+                return new FormFilingDelegate.ParentWindowRef(_parentWindowHandle);
             }
             else
                 return null;
